@@ -180,7 +180,7 @@ namespace KeepOwnFief
           "Vote",
           new Action<List<InquiryElement>>((List<InquiryElement> grant) => 
           {
-            MBGUID id = (MBGUID)grant.FirstOrDefault()?.Identifier;
+            MBGUID? id = (MBGUID?)grant.FirstOrDefault()?.Identifier;
             Clan clan = Hero.MainHero.Clan.Kingdom.Clans.Where(c => c.Id == id).FirstOrDefault();
             if (clan != null)
             {

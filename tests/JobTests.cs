@@ -89,10 +89,12 @@ public class JobTests
   [Fact]
   public void RulerVotesThenGrantsTheFiefToAClanOfTheList()
   {
-    var host = Start(true, 0, "Vote\n2\n");
+    var host = Start(true, 0, "Vote\nGrant\n2\n");
     host.Capture(host.Party, host.Kingdom);
     Assert.Same(host.Enemy, host.Fief.OwnerClan);
     Assert.Single(host.Campaign.Decisions);
+    host.Enter(host.Party); // Grant with no clan selected gives nothing, and the vote goes on
+    Assert.Same(host.Enemy, host.Fief.OwnerClan);
     host.Enter(host.Party);
     Assert.Contains("1. Vale  Aldric - 0 / 1\n2. Coast  Cedra - 2 / 0\n3. Vale  Berin - 1 / 2\n", screen.ToString());
     Assert.Contains("Dunmere was given to Clan Cedra", screen.ToString());

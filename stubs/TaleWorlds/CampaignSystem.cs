@@ -46,6 +46,7 @@ namespace TaleWorlds.CampaignSystem
       {
         listener.DynamicInvoke(args);
       }
+      InformationManager.Answer();
     }
   }
 

@@ -116,8 +116,19 @@ namespace TaleWorlds.Core
     public string Information { get; }
   }
 
+  // Like the game's screen, an inquiry is shown at once and answered after the campaign event that showed it.
   public static class InformationManager
   {
+    private static readonly Queue<Action> answers = new Queue<Action>();
+
+    internal static void Answer()
+    {
+      while (answers.Count > 0)
+      {
+        answers.Dequeue()();
+      }
+    }
+
     public static void DisplayMessage(InformationMessage message)
     {
       Console.WriteLine(message.Information);
@@ -126,14 +137,7 @@ namespace TaleWorlds.Core
     public static void ShowInquiry(InquiryData data, bool pauseGameActiveState)
     {
       Console.WriteLine($"{data.title}\n{data.text}\n[{data.affirmativeText}] [{data.negativeText}]");
-      if (Console.ReadLine()?.Trim() == data.affirmativeText)
-      {
-        data.affirmativeAction();
-      }
-      else
-      {
-        data.negativeAction();
-      }
+      answers.Enqueue(Console.ReadLine()?.Trim() == data.affirmativeText ? data.affirmativeAction : data.negativeAction);
     }
 
     public static void ShowMultiSelectionInquiry(MultiSelectionInquiryData data, bool pauseGameActiveState)
@@ -143,14 +147,19 @@ namespace TaleWorlds.Core
       {
         Console.WriteLine($"{i + 1}. {data.elements[i].Title}");
       }
-      Console.WriteLine($"[{data.affirmativeText}: a number] [{data.negativeText}]");
-      if (int.TryParse(Console.ReadLine()?.Trim(), out int n) && n >= 1 && n <= data.elements.Count)
+      Console.WriteLine($"[{data.affirmativeText}: a number, or none] [{data.negativeText}]");
+      string answer = Console.ReadLine()?.Trim();
+      if (int.TryParse(answer, out int n) && n >= 1 && n <= data.elements.Count)
       {
-        data.affirmativeAction(new List<InquiryElement> { data.elements[n - 1] });
+        answers.Enqueue(() => data.affirmativeAction(new List<InquiryElement> { data.elements[n - 1] }));
+      }
+      else if (answer == data.affirmativeText)
+      {
+        answers.Enqueue(() => data.affirmativeAction(new List<InquiryElement>()));
       }
       else
       {
-        data.negativeAction(new List<InquiryElement>());
+        answers.Enqueue(() => data.negativeAction(new List<InquiryElement>()));
       }
     }
   }
