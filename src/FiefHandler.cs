@@ -143,7 +143,7 @@ namespace KeepOwnFief
             }
           }
 
-          if(clanMain.clan != default(ClansList).clan)
+          if(clanMain.clan != null)
           {
             list.Add(new InquiryElement(
                 clanMain.clan.Id, 
@@ -169,16 +169,15 @@ namespace KeepOwnFief
  
       if (list.Count > 0)
       {
-        string s = $"Banner            Culture            Name        -        Towns / Castles";
         MultiSelectionInquiryData data = new MultiSelectionInquiryData(
           "New Fief Captured",
-          "Grant " + currentSettlement.Settlement.Name + " to...\n \n" + s,
+          "Grant " + currentSettlement.Settlement.Name + " to...\n \nBanner            Culture            Name        -        Towns / Castles",
           list,
           true,
           true,
           "Grant",
           "Vote",
-          new Action<List<InquiryElement>>((List<InquiryElement> grant) => 
+          (List<InquiryElement> grant) => 
           {
             MBGUID? id = (MBGUID?)grant.FirstOrDefault()?.Identifier;
             Clan clan = Hero.MainHero.Clan.Kingdom.Clans.Where(c => c.Id == id).FirstOrDefault();
@@ -186,13 +185,11 @@ namespace KeepOwnFief
             {
               Grant(clan);
             }
-            return;
-          }),
-          new Action<List<InquiryElement>>((List<InquiryElement> reject) => 
+          },
+          (List<InquiryElement> reject) => 
           {
             Postpone();
-            return;
-          }),
+          },
           ""
           );
 
