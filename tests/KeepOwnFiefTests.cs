@@ -10,7 +10,7 @@ using Xunit;
 // Each test plays the mod as the game joins it (SubModule.xml, OnGameStart, the campaign events), answers its
 // offers on standard input and reads the screen on standard output. The mod's settings and files are shared,
 // so the tests stay in this one class, which runs them one after another.
-public class JobTests
+public class KeepOwnFiefTests
 {
   private const string Defaults = "<setting log=\"false\" /><setting influence=\"500\" />";
   private static readonly string logFile = (string)Type.GetType("KeepOwnFief.Helpers, KeepOwnFief")
@@ -18,7 +18,7 @@ public class JobTests
   private static readonly string configFile = Path.ChangeExtension(logFile, "config");
   private readonly StringWriter screen = new StringWriter();
 
-  public JobTests()
+  public KeepOwnFiefTests()
   {
     Console.SetOut(screen);
   }
